@@ -1117,11 +1117,12 @@ namespace Sudoku.Logic
                         break;
                     }
 
-                    size += ++local;
+                    ++local;
 
                     foreach (var cell in stack.Return(local))
                     {
                         this[cell.Location] = cell.Value;
+                        size++;
                     }
                 }
             }

@@ -12,6 +12,7 @@ using System.Windows.Markup;
 using System.Collections.Generic;
 using Sudoku.Logic;
 using System.Linq;
+using Grid = System.Windows.Controls.Grid;
 
 namespace Sudoku.Controls
 {
@@ -29,7 +30,9 @@ namespace Sudoku.Controls
             Invalid = 1 << 1,
             Pointed = 1 << 2,
             Highlighted = 1 << 3,
-            HighlightedValue = 1 << 4
+            HighlightedValue = 1 << 4,
+            PointedToValid = 1 << 5,
+            PointedToInvalid = 1 << 6
         }
 
         public static readonly DependencyProperty ColorSchemeProperty =

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Sudoku.Logic;
+using Grid = System.Windows.Controls.Grid;
 
 namespace Sudoku.Controls
 {

@@ -6,6 +6,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Sudoku.Helpers;
 using Sudoku.Logic;
+using Grid = System.Windows.Controls.Grid;
 
 namespace Sudoku.Controls
 {

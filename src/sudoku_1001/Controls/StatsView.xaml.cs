@@ -1,4 +1,4 @@
-using Sudoku.Logic.Grid;
+using static Sudoku.Logic.Grid;
 using System.Windows;
 using System.Windows.Controls;
 
