@@ -322,8 +322,8 @@ namespace Sudoku.Controls
         {
             if (!Music.IsEnabled)
             {
-                Music.IsEnabled = false;
-                Settings.MusicEnabled = false;
+                Music.IsEnabled = true;
+                Settings.MusicEnabled = true;
                 Settings.Save();
             }
             else
