@@ -510,12 +510,13 @@ namespace Sudoku.Controls
                 var entries = data.TrimEnd(';').Split(';').Select(x => x.Split('='))
                     .Select(pair => new { Name = pair[0], Value = pair[1] });
                 var state = new GridView.State();
+                var time = TimeSpan.Zero;
                 foreach (var entry in entries)
                 {
                     switch (entry.Name)
                     {
                         case "time":
-                            Time.Set(Deserialize<TimeSpan>(entry.Value));
+                            time = Deserialize<TimeSpan>(entry.Value);
                             break;
                         case "stats":
                             Sudoku.Data.Stats = Deserialize<Logic.Grid.SolverStats>(entry.Value);
@@ -538,6 +539,7 @@ namespace Sudoku.Controls
                     }
                 }
                 Sudoku.CurrentState = state;
+                Time.Set(time);
             }
             catch
             {
