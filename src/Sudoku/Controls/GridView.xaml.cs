@@ -363,9 +363,16 @@ namespace Sudoku.Controls
             if (UndoStack.Count > 0)
             {
                 var change = UndoStack.Pop();
+                var cell = Cells[change.Location];
 
-                Cells[change.Location].Value = change.Value;
-                Cells[change.Location].Notes = change.Notes;
+                cell.Value = change.Value;
+                cell.Notes = change.Notes;
+                cell.NotesValid = new HashSet<int>(change.Notes.Where(note => Data.IsValidCandidate(note, cell.Location)));
+
+                if (!cell.State.HasFlag(CellView.States.Fixed) && change.Value > 0 && cell.Location.Related.Any(l => Data[l] == change.Value)) // restored value invalid
+                    cell.State |= CellView.States.Invalid;
+                else
+                    cell.State &= ~CellView.States.Invalid;
             }
         }
 
