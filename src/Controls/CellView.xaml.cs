@@ -136,7 +136,7 @@ namespace Sudoku.Controls
         {
             InitializeComponent();
 
-            Loaded += BoardCell_Loaded;
+            Loaded += CellView_Loaded;
 
             if (ColorScheme == null)
                 return;
@@ -156,7 +156,7 @@ namespace Sudoku.Controls
             N9.Foreground = new SolidColorBrush(ColorScheme.Note);
         }
 
-        private void BoardCell_Loaded(object sender, RoutedEventArgs e)
+        private void CellView_Loaded(object sender, RoutedEventArgs e)
         {
             View = Parent.GetAncestor<GridView>();
         }

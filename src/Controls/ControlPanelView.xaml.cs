@@ -30,10 +30,10 @@ namespace Sudoku.Controls
             set
             {
                 _CurrentValueSet = value;
-                foreach (KeyValuePair<int, int> valueTuple in _CurrentValueSet)
+                foreach (KeyValuePair<int, int> valueCount in _CurrentValueSet)
                 {
-                    TextBlocks[valueTuple.Key - 1].Text = valueTuple.Value.ToString();
-                    TextBlocks[valueTuple.Key - 1].Visibility = valueTuple.Value > 0 ? Visibility.Visible : Visibility.Hidden;
+                    TextBlocks[valueCount.Key - 1].Text = valueCount.Value.ToString();
+                    TextBlocks[valueCount.Key - 1].Visibility = valueCount.Value > 0 ? Visibility.Visible : Visibility.Hidden;
                 }
             }
         }

@@ -444,18 +444,18 @@ namespace Sudoku.Controls
         private void PlaceElements(int s = 3)
         {
             var grid = this.Content as Grid;
-            int columnsLeft = grid.ColumnDefinitions.Count;
-            int rowUp = grid.RowDefinitions.Count;
-            double t = 1;
-            double T = 4;
+            int columns = grid.ColumnDefinitions.Count;
+            int rows = grid.RowDefinitions.Count;
+            double thin = 1;
+            double thick = 4;
 
-            for (int i = 0; i < rowUp; i++)
-                for (int l = 0; l < columnsLeft; l++)
+            for (int i = 0; i < rows; i++)
+                for (int l = 0; l < columns; l++)
                 {
                     var border = new Border()
                     {
                         BorderBrush = null,
-                        Margin = s <= 0 ? new Thickness(t) : new Thickness((l % s == 0) ? T : t, (i % s == 0) ? T : t, ((l - (s - 1)) % s == 0) ? T : t, ((i - (s - 1)) % s == 0) ? T : t),
+                        Margin = s <= 0 ? new Thickness(thin) : new Thickness((l % s == 0) ? thick : thin, (i % s == 0) ? thick : thin, ((l - (s - 1)) % s == 0) ? thick : thin, ((i - (s - 1)) % s == 0) ? thick : thin),
                     };
 
                     var cell = new CellView()

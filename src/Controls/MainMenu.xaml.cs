@@ -76,14 +76,14 @@ namespace Sudoku.Controls
         }
         private void ChoseTag(object sender, string tag)
         {
-            var others = (sender as MenuItem).Parent as MenuItem;
-            var trucs = others.Items.OfType<MenuItem>().Where(i => i.IsCheckable);
-            var equaler = trucs.Where(i => (string)i.Tag == tag).Single();
-            var trisomme = trucs.Except(new[] { equaler });
-            foreach (var j in trisomme) {
+            var parent = (sender as MenuItem).Parent as MenuItem;
+            var checkables = parent.Items.OfType<MenuItem>().Where(i => i.IsCheckable);
+            var chosen = checkables.Where(i => (string)i.Tag == tag).Single();
+            var others = checkables.Except(new[] { chosen });
+            foreach (var j in others) {
                 j.IsChecked = false;
             }
-            equaler.IsChecked = true;
+            chosen.IsChecked = true;
         }
         public void SetDifficulty(Grid.Difficulty difficulty)
         {

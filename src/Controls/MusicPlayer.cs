@@ -8,7 +8,7 @@ namespace Sudoku.Controls
 
     public class MusicPlayer
     {
-        private readonly MikMod MM = new MikMod();
+        private readonly MikMod Player = new MikMod();
         private float _Volume = new float();
         private string[] _PlayList;
         private int _PlayListIndex;
@@ -30,7 +30,7 @@ namespace Sudoku.Controls
                 }
                 else
                 {
-                    if (!MM.IsPlaying())
+                    if (!Player.IsPlaying())
                     {
                         PlayNext();
                     }
@@ -65,9 +65,9 @@ namespace Sudoku.Controls
 
         public MusicPlayer()
         {
-            MM.Init<NaudioDriver>();
+            Player.Init<NaudioDriver>();
             Volume = .2f;
-            MM.PlayerStateChangeEvent += Player_PlayerStateChangeEvent;
+            Player.PlayerStateChangeEvent += Player_PlayerStateChangeEvent;
         }
 
         public void PlayFirst()
@@ -76,15 +76,15 @@ namespace Sudoku.Controls
             {
                 return;
             }
-            if (MM.IsPlaying())
+            if (Player.IsPlaying())
             {
                 _StopRequested = true;
-                MM.Stop();
+                Player.Stop();
             }
             _StopRequested = false;
             using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PlayList.First()))
             {
-                MM.Play(s);
+                Player.Play(s);
             }
         }
 
@@ -94,10 +94,10 @@ namespace Sudoku.Controls
             {
                 return;
             }
-            if (MM.IsPlaying())
+            if (Player.IsPlaying())
             {
                 _StopRequested = true;
-                MM.Stop();
+                Player.Stop();
             }
             _StopRequested = false;
             _PlayListIndex++;
@@ -107,16 +107,16 @@ namespace Sudoku.Controls
             }
             using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PlayList[_PlayListIndex]))
             {
-                MM.Play(s);
+                Player.Play(s);
             }
         }
 
         public void Stop()
         {
             _StopRequested = true;
-            if (MM.IsPlaying())
+            if (Player.IsPlaying())
             {
-                MM.Stop();
+                Player.Stop();
             }
         }
 

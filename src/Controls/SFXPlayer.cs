@@ -17,7 +17,7 @@ namespace Sudoku.Controls
 
         public float Volume { get; set; } = 1.0f;
 
-        Assembly XAssembly { get; } = Assembly.GetExecutingAssembly();
+        Assembly ExecutingAssembly { get; } = Assembly.GetExecutingAssembly();
         Dictionary<SFX, byte[]> SoundCache { get; } = new Dictionary<SFX, byte[]>();
 
         public enum SFX
@@ -44,7 +44,7 @@ namespace Sudoku.Controls
         Stream GetSFXFromMRS(SFX name)
         {
             var filestr = $"Sudoku.Sounds.{name.ToString().ToLowerInvariant()}.mp3";
-            return XAssembly.GetManifestResourceStream(filestr);
+            return ExecutingAssembly.GetManifestResourceStream(filestr);
         }
 
         byte[] ReadMP3FromMRS(SFX name)

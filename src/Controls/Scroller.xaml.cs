@@ -33,7 +33,7 @@ namespace Sudoku.Controls
             }
         }
 
-        private TranslateTransform[] _T;
+        private TranslateTransform[] _Transforms;
 
         public double Speed { get; set; } = 1.5;
 
@@ -98,13 +98,13 @@ namespace Sudoku.Controls
                 });
             }
 
-            _T = Blocks.Select(i => i.RenderTransform as TranslateTransform).ToArray();
+            _Transforms = Blocks.Select(i => i.RenderTransform as TranslateTransform).ToArray();
         }
 
         private void Scroll()
         {
             Offset += Speed;
-            if (Offset > _T.Length * CharWidth)
+            if (Offset > _Transforms.Length * CharWidth)
             {
                 if (IsLooped)
                 {
@@ -122,12 +122,12 @@ namespace Sudoku.Controls
             var start = -CharWidth * 2;
             var end = ActualWidth + CharWidth * 2;
 
-            for (int i = 0; i < _T.Length; ++i)
+            for (int i = 0; i < _Transforms.Length; ++i)
             {
                 double xOffset = ((CharWidth * i) - Offset);
                 if (xOffset <= start || xOffset >= end) continue;
-                _T[i].X = -Offset;
-                _T[i].Y = -Math.Sin((Offset * omega) + (i * CharWidth * omega)) * dScale;
+                _Transforms[i].X = -Offset;
+                _Transforms[i].Y = -Math.Sin((Offset * omega) + (i * CharWidth * omega)) * dScale;
             }
         }
 

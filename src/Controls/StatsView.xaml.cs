@@ -27,7 +27,7 @@ namespace Sudoku.Controls
         }
         public Difficulty DifficultyTarget
         {
-            set { Diffuculty.Text = value.ToString();   }
+            set { Difficulty.Text = value.ToString();   }
         }
         public StatsView()
         {
