@@ -203,7 +203,7 @@ namespace Sudoku.Controls
         {
             if (tag == null)
                 return false;
-            return int.TryParse((string)tag, out int n);
+            return int.TryParse((string)tag, out _);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Sudoku.Controls
     public class MusicPlayer
     {
         private readonly MikMod Player = new MikMod();
-        private float _Volume = new float();
+        private float _Volume;
         private string[] _PlayList;
         private int _PlayListIndex;
         private bool _StopRequested;

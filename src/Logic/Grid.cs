@@ -1004,7 +1004,7 @@ namespace Sudoku.Logic
         private Int32 Solve()
         {
             Int32[] backup = this;
-            Int32? assumptions = ((Int32)this.Target > (Int32)Difficulty.Easy ?
+            Int32? assumptions = (this.Target > Difficulty.Easy ?
                                     Solve_Intermediate() : Solve_Basic());
 
             if (assumptions == null)
@@ -1061,7 +1061,7 @@ namespace Sudoku.Logic
             var size = Map.Size;
 
             var local = 0;
-            var stats = null as SolverStats;
+            SolverStats stats = null;
 
             var n = 0;
 
@@ -1147,7 +1147,7 @@ namespace Sudoku.Logic
                         break;
                     }
 
-                    int progress = (Int32)Math.Floor(((Double)i / ((Double)n - 2)) * 100.0);
+                    int progress = (Int32)Math.Floor(((Double)i / (n - 2)) * 100.0);
 
                     BackgroundWorker.ReportProgress(progress);
                 }

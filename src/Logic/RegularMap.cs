@@ -101,8 +101,6 @@ namespace Sudoku.Logic
         /// </summary>
         public IEnumerable<IEnumerable<Location>> SubgridRows(IEnumerable<Location> subgrid)
         {
-            int id = SubgridIndex(subgrid.First());
-
             IEnumerable<int> ys = subgrid.Select(i => i.Y);
             int ymin = ys.Min();
             int ymax = ys.Max();
@@ -119,8 +117,6 @@ namespace Sudoku.Logic
         /// </summary>
         public IEnumerable<IEnumerable<Location>> SubgridColumns(IEnumerable<Location> subgrid)
         {
-            int id = SubgridIndex(subgrid.First());
-
             IEnumerable<int> xs = subgrid.Select(i => i.X);
             int xmin = xs.Min();
             int xmax = xs.Max();
