@@ -1069,7 +1069,7 @@ namespace Sudoku.Logic
             {
                 if (BackgroundWorker != null && BackgroundWorker.CancellationPending)
                 {
-                    break;
+                    return;
                 }
 
                 foreach (var l in stack.Take(take, stack.RandomNonZero))
@@ -1147,7 +1147,7 @@ namespace Sudoku.Logic
                         break;
                     }
 
-                    int progress = (Int32)Math.Floor(((Double)i / (n - 2)) * 100.0);
+                    int progress = (Int32)Math.Floor(((Double)i / (n - 1)) * 100.0);
 
                     BackgroundWorker.ReportProgress(progress);
                 }
@@ -1187,6 +1187,11 @@ namespace Sudoku.Logic
             }
 
             var rated = GetNRandom(n, min, max);
+
+            if (rated.Count == 0) // cancelled before the first puzzle
+            {
+                return;
+            }
 
             switch (difficulty)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Sudoku.Logic;
 using Xunit;
@@ -17,12 +18,25 @@ namespace Sudoku.Tests
             foreach (var difficulty in new[] { Grid.Difficulty.Easy, Grid.Difficulty.Medium, Grid.Difficulty.Hard })
             {
                 var grid = new Grid();
+                var progress = new List<Int32>();
+                grid.BackgroundWorker = new BackgroundWorker { WorkerReportsProgress = true };
+                grid.BackgroundWorker.ProgressChanged += (sender, e) => progress.Add(e.ProgressPercentage);
 
                 grid.Create(difficulty);
 
                 Assert.Equal(1, CountSolutions(grid.Values.ToArray()));
                 Assert.Equal(grid.Clues.Count(), grid.Stats.Clues);
+                Assert.Equal(100, progress.Max());
             }
+        }
+
+        [Fact]
+        public void CreateCancelledBeforeItsFirstPuzzleLeavesWithoutOne()
+        {
+            var grid = new Grid { BackgroundWorker = new BackgroundWorker { WorkerSupportsCancellation = true } };
+            grid.BackgroundWorker.CancelAsync();
+
+            grid.Create();
         }
 
         [Fact]
