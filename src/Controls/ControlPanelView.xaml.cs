@@ -90,7 +90,7 @@ namespace Sudoku.Controls
                 OnPause(new RoutedEventArgs());
             }
             // Undo on Ctrl + Z
-            else if (Keyboard.IsKeyDown(Key.LeftCtrl) && e.Key == Key.Z)
+            else if (!IsPauseMode && Keyboard.IsKeyDown(Key.LeftCtrl) && e.Key == Key.Z)
             {
                 OnUndo(new RoutedEventArgs());
             }

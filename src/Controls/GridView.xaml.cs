@@ -278,12 +278,12 @@ namespace Sudoku.Controls
             if (value == cell.Value) // same value is a no-op
                 return;
 
+            if (cell.State.HasFlag(CellView.States.Fixed)) // can't set a fixed cell
+                return;
+
             UndoStack.Push(new CellChange(cell));
 
             var e = new CellRoutedEventArgs(location, value);
-
-            if (cell.State.HasFlag(CellView.States.Fixed)) // can't set a fixed cell
-                return;
 
             if (value == 0) // clearing cells
             {
@@ -313,6 +313,9 @@ namespace Sudoku.Controls
         public void ToggleNote(Location location, int value)
         {
             var cell = Cells[location];
+            if (cell.State.HasFlag(CellView.States.Fixed)) // can't note a fixed cell
+                return;
+
             UndoStack.Push(new CellChange(cell));
 
             var e = new CellRoutedEventArgs(location, value);

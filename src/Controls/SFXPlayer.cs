@@ -86,9 +86,9 @@ namespace Sudoku.Controls
                         using (var player = new WaveOut())
                         {
                             var re = new AutoResetEvent(false);
+                            player.PlaybackStopped += (sender, e) => { re.Set(); };
                             player.Init(smpr);
                             player.Play();
-                            player.PlaybackStopped += (sender, e) => { re.Set(); };
                             re.WaitOne();
                         }
                     }
